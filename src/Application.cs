@@ -13,7 +13,7 @@ namespace pu_PrijsUpdater
         protected override void OnExit(System.Windows.ExitEventArgs e)
         {
             base.OnExit(e);
-            System.Environment.Exit(System.Environment.ExitCode);
+            System.Environment.Exit(e.ApplicationExitCode);
         }
 
 

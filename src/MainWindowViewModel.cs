@@ -326,12 +326,12 @@ namespace pu_PrijsUpdater
             List<string> files = new List<string>();
             try
             {
-                // The search pattern is used as a regular expression, not a wildcard. The dots
-                // match any character, and a match anywhere in the full path counts.
+                // The search pattern is a plain file name: a file counts only when its own name
+                // equals it, ignoring case.
                 Directory.GetFiles(root).ToList<string>()
                     .ForEach(s =>
                     {
-                        if (new Regex(searchPattern.ToLower()).Match(s.ToLower()).Success)
+                        if (string.Equals(Path.GetFileName(s), searchPattern, StringComparison.OrdinalIgnoreCase))
                         {
                             files.Add(s);
                         }
@@ -353,14 +353,14 @@ namespace pu_PrijsUpdater
 
         /// <summary>
         /// The coefficient is edited in a copy placed in the current directory, and the copy is
-        /// then written back over the original. CopyFile without an option throws if that copy
-        /// already exists. The AllDialogs option shows the shell's progress and error dialogs
+        /// then written back over the original. A copy left by an earlier run is overwritten.
+        /// The AllDialogs option shows the shell's progress and error dialogs
         /// during the copy back.
         /// </summary>
         private void WriteToFile(string FileName)
         {
             string text = string.Format("{0}\\{1}", MyWpfExtension.Computer.FileSystem.CurrentDirectory, FileName.Split('\\').Last());
-            MyWpfExtension.Computer.FileSystem.CopyFile(FileName, text);
+            MyWpfExtension.Computer.FileSystem.CopyFile(FileName, text, true);
             WriteIniValue("Coeff", "Coeff Kast", ConfigurationManager.AppSettings["Coefficient"], text);
             MyWpfExtension.Computer.FileSystem.CopyFile(text, FileName, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
             MyWpfExtension.Computer.FileSystem.DeleteFile(text);
