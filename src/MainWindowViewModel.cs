@@ -7,7 +7,6 @@ using System.Text;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows;
 using Microsoft.VisualBasic;
 using System.Configuration;
