@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.IO;
@@ -44,7 +43,7 @@ namespace pu_PrijsUpdater
                     value2 = propertyChangedEventHandler;
                     // This is a lock-free add. It retries until no other thread has swapped the
                     // delegate between the read and the exchange.
-                    propertyChangedEventHandler = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref PropertyChangedEvent, (PropertyChangedEventHandler)global::System.Delegate.Combine(value2, value), value2);
+                    propertyChangedEventHandler = Interlocked.CompareExchange(ref PropertyChangedEvent, (PropertyChangedEventHandler)Delegate.Combine(value2, value), value2);
                 }
                 while (propertyChangedEventHandler != value2);
             }
@@ -55,7 +54,7 @@ namespace pu_PrijsUpdater
                 do
                 {
                     value2 = propertyChangedEventHandler;
-                    propertyChangedEventHandler = global::System.Threading.Interlocked.CompareExchange<PropertyChangedEventHandler>(ref PropertyChangedEvent, (PropertyChangedEventHandler)global::System.Delegate.Remove(value2, value), value2);
+                    propertyChangedEventHandler = Interlocked.CompareExchange(ref PropertyChangedEvent, (PropertyChangedEventHandler)Delegate.Remove(value2, value), value2);
                 }
                 while (propertyChangedEventHandler != value2);
             }
@@ -64,7 +63,7 @@ namespace pu_PrijsUpdater
         {
             PropertyChangedEventHandler propertyChangedEvent = PropertyChangedEvent;
             if (propertyChangedEvent != null)
-                propertyChangedEvent((object)this, new PropertyChangedEventArgs(propertyName));
+                propertyChangedEvent(this, new PropertyChangedEventArgs(propertyName));
         }
 
         private double mProgress;
@@ -251,8 +250,8 @@ namespace pu_PrijsUpdater
                 double progressStep = (100d - Progress) / checked(Resources.Updates.Split('\r').Length * DatabaseSettings.Count);
                 foreach (Database database in DatabaseSettings)
                 {
-                    Log(string.Format("Updates uitvoeren op {0}", RuntimeHelpers.GetObjectValue(database.Name)));
-                    using (var sqlConnection = new SqlConnection(string.Format("Server={0}{1};Database={2};User Id=sa;Password=YOUR_PASSWORD;", RuntimeHelpers.GetObjectValue(database.Server), ConfigurationManager.AppSettings["DBServerAppendix"], RuntimeHelpers.GetObjectValue(database.Name))))
+                    Log(string.Format("Updates uitvoeren op {0}", database.Name));
+                    using (var sqlConnection = new SqlConnection(string.Format("Server={0}{1};Database={2};User Id=sa;Password=YOUR_PASSWORD;", database.Server, ConfigurationManager.AppSettings["DBServerAppendix"], database.Name)))
                     {
                         sqlConnection.Open();
                         // Each line of the resource is executed as its own command, so a statement
@@ -327,7 +326,7 @@ namespace pu_PrijsUpdater
             {
                 // The search pattern is a plain file name: a file counts only when its own name
                 // equals it, ignoring case.
-                Directory.GetFiles(root).ToList<string>()
+                Directory.GetFiles(root).ToList()
                     .ForEach(s =>
                     {
                         if (string.Equals(Path.GetFileName(s), searchPattern, StringComparison.OrdinalIgnoreCase))
@@ -335,7 +334,7 @@ namespace pu_PrijsUpdater
                             files.Add(s);
                         }
                     });
-                Directory.GetDirectories(root).ToList<string>()
+                Directory.GetDirectories(root).ToList()
                     .ForEach(s =>
                     {
                         files.AddRange(GetFiles(s, searchPattern));
