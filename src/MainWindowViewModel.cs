@@ -36,27 +36,27 @@ namespace pu_PrijsUpdater
         {
             add
             {
-                PropertyChangedEventHandler propertyChangedEventHandler = PropertyChangedEvent;
-                PropertyChangedEventHandler value2;
+                PropertyChangedEventHandler currentHandler = PropertyChangedEvent;
+                PropertyChangedEventHandler previousHandler;
                 do
                 {
-                    value2 = propertyChangedEventHandler;
+                    previousHandler = currentHandler;
                     // This is a lock-free add. It retries until no other thread has swapped the
                     // delegate between the read and the exchange.
-                    propertyChangedEventHandler = Interlocked.CompareExchange(ref PropertyChangedEvent, (PropertyChangedEventHandler)Delegate.Combine(value2, value), value2);
+                    currentHandler = Interlocked.CompareExchange(ref PropertyChangedEvent, (PropertyChangedEventHandler)Delegate.Combine(previousHandler, value), previousHandler);
                 }
-                while (propertyChangedEventHandler != value2);
+                while (currentHandler != previousHandler);
             }
             remove
             {
-                PropertyChangedEventHandler propertyChangedEventHandler = PropertyChangedEvent;
-                PropertyChangedEventHandler value2;
+                PropertyChangedEventHandler currentHandler = PropertyChangedEvent;
+                PropertyChangedEventHandler previousHandler;
                 do
                 {
-                    value2 = propertyChangedEventHandler;
-                    propertyChangedEventHandler = Interlocked.CompareExchange(ref PropertyChangedEvent, (PropertyChangedEventHandler)Delegate.Remove(value2, value), value2);
+                    previousHandler = currentHandler;
+                    currentHandler = Interlocked.CompareExchange(ref PropertyChangedEvent, (PropertyChangedEventHandler)Delegate.Remove(previousHandler, value), previousHandler);
                 }
-                while (propertyChangedEventHandler != value2);
+                while (currentHandler != previousHandler);
             }
         }
         private void NotifyPropertyChanged(string propertyName)
@@ -357,11 +357,11 @@ namespace pu_PrijsUpdater
         /// </summary>
         private void WriteToFile(string FileName)
         {
-            string text = string.Format("{0}\\{1}", MyWpfExtension.Computer.FileSystem.CurrentDirectory, FileName.Split('\\').Last());
-            MyWpfExtension.Computer.FileSystem.CopyFile(FileName, text, true);
-            WriteIniValue("Coeff", "Coeff Kast", ConfigurationManager.AppSettings["Coefficient"], text);
-            MyWpfExtension.Computer.FileSystem.CopyFile(text, FileName, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
-            MyWpfExtension.Computer.FileSystem.DeleteFile(text);
+            string copyPath = string.Format("{0}\\{1}", MyWpfExtension.Computer.FileSystem.CurrentDirectory, FileName.Split('\\').Last());
+            MyWpfExtension.Computer.FileSystem.CopyFile(FileName, copyPath, true);
+            WriteIniValue("Coeff", "Coeff Kast", ConfigurationManager.AppSettings["Coefficient"], copyPath);
+            MyWpfExtension.Computer.FileSystem.CopyFile(copyPath, FileName, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs);
+            MyWpfExtension.Computer.FileSystem.DeleteFile(copyPath);
         }
 
         public void MailTo()
