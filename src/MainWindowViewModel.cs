@@ -28,7 +28,7 @@ namespace pu_PrijsUpdater
         public static extern long WriteIniValue(string Section, string KeyName, string Value, string FilePath);
 
         [DllImport("kernel32.dll", EntryPoint = "GetPrivateProfileString")]
-        public static extern int GetIniValue(string Section, string KeyName, string Empty, StringBuilder RetVal, int Size, string FilePath);
+        public static extern int GetIniValue(string Section, string KeyName, string Default, StringBuilder RetVal, int Size, string FilePath);
 
 
         private PropertyChangedEventHandler PropertyChangedEvent;
